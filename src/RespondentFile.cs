@@ -8,10 +8,12 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 	{
 		private readonly string _fileName = string.Empty;
 		private NumericCsvFileReader _reader;
+		private readonly CultureInfo _locale;
 
 		public RespondentFile(string fileName, CultureInfo locale)
 		{
 			_fileName = fileName;
+			_locale = locale;
 			_reader = new NumericCsvFileReader(fileName, locale, new int[1]); // open with a given locale
 		}
 		~RespondentFile()
@@ -57,7 +59,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 																
 					// Blank fields become 0, which the choice reader treats as no choice.
 					if (strRecord[idx].Trim().Length > 0)
-						adResponses[i] = double.Parse(strRecord[idx]);
+						adResponses[i] = double.Parse(strRecord[idx], _locale);
 														
 					++idx;
 				}

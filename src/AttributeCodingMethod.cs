@@ -1,0 +1,8 @@
+namespace BRASATEC.Data.Conjoint.Attributes.Abstractions
+{
+	public enum AttributeCodingMethod
+	{
+		Categorical,
+		Linear
+	}
+}

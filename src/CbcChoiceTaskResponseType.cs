@@ -1,0 +1,9 @@
+namespace BRASATEC.Data.Cbc.Abstractions
+{
+	public enum CbcChoiceTaskResponseType
+	{
+		PerTask,
+		PerConcept,
+		BestWorst
+	}
+}

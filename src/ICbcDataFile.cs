@@ -1,0 +1,9 @@
+namespace BRASATEC.Data.Cbc.Abstractions
+{
+	public interface ICbcDataFile
+	{
+		CbcRespondent ReadNextRespondent();
+		void SeekToBegin();
+		void Close();
+	}
+}
