@@ -28,10 +28,9 @@ namespace BRASATEC.Files.Readers.Cbc.Design
 			_reader = new NumericCsvFileReader(strFile, locale, new int[0]);
 			AttributeLabels = _reader.Header.Skip(3).ToList();
 			// without a header, the first row tells the number of attributes
-			string[] astrFirst = _reader.Header.Length > 0 ? _reader.Header : _reader.ReadRecord() ?? new string[3];
-			AttributeCount = astrFirst.Length - 3;
-			_reader.SeekToBegin();
-			_next = ReadRow();
+			string[] astrFirst = _reader.ReadRecord();
+			AttributeCount = (_reader.Header.Length > 0 ? _reader.Header : astrFirst ?? new string[3]).Length - 3;
+			_next = ParseRow(astrFirst);
 		}
 
 		public List<string> AttributeLabels { get; private set; }
@@ -52,17 +51,16 @@ namespace BRASATEC.Files.Readers.Cbc.Design
 				while (_next != null && _next[0] == fVersion && _next[1] == fTask)
 				{
 					concepts.Add(_next.Skip(3).ToArray());
-					_next = ReadRow();
+					_next = ParseRow(_reader.ReadRecord());
 				}
 				version.Add(new ConjointTask { Concepts = concepts.ToArray() });
 			}
 			return true;
 		}
 
-		// Returns the next row's values, or null at the end of the file or a blank line.
-		private double[] ReadRow()
+		// Returns the values of the record just read, or null at the end of the file or a blank line.
+		private double[] ParseRow(string[] astrRecord)
 		{
-			string[] astrRecord = _reader.ReadRecord();
 			if (astrRecord == null || astrRecord.Length == 0)
 				return null;
 			try
