@@ -44,7 +44,6 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 					_design.Add(version);
 			}
 			_responseFile = strResponseFile;
-			_responses = new RespondentFile(strResponseFile, locale);
 			_responseType = enumResponseType;
 			_noneType = enumNoneType;
 
@@ -61,6 +60,8 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 			// concept competes with a separate dual-none answer.
 			if (_designNasNoneOption && _noneType == CbcChoiceTaskNoneOption.Dual)
 				throw new Exception("Dual none responses cannot be used with none concepts in the design.");
+			// open the responses only once the options are known to fit, so a throw above leaves no file open
+			_responses = new RespondentFile(strResponseFile, locale);
 		}
 		~DualCsvChoiceFile()
 		{
