@@ -22,7 +22,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 		private readonly string _responseFile = string.Empty;
 		private readonly CbcChoiceTaskResponseType _responseType = CbcChoiceTaskResponseType.PerConcept;
 		private readonly CbcChoiceTaskNoneOption _noneType;
-		private readonly bool _designNasNoneOption;
+		private readonly bool _designHasNoneOption;
 
 
 		public DualCsvChoiceFile(string strDesignFile, string strResponseFile, CbcChoiceTaskResponseType enumResponseType, CbcChoiceTaskNoneOption enumNoneType, CultureInfo locale)
@@ -35,7 +35,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 			_designFile = strDesignFile;
 			// Only the first task of the first version is checked for an all-zero concept. Any
 			// error while reading the design there gives false instead of throwing.
-			_designNasNoneOption = DesignHasNoneOption(_designFile, locale);
+			_designHasNoneOption = DesignHasNoneOption(_designFile, locale);
 
 			using (var design = new CbcDesignFile(strDesignFile, locale, true))
 			{
@@ -48,7 +48,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 			_noneType = enumNoneType;
 
 			// if user wants per-concept responses, and design has a none concept, then none is per-task
-			if (_responseType == CbcChoiceTaskResponseType.PerConcept && _designNasNoneOption)
+			if (_responseType == CbcChoiceTaskResponseType.PerConcept && _designHasNoneOption)
 				_noneType = CbcChoiceTaskNoneOption.PerTask; // design has none option
 
 			// The per-concept override above has already replaced Dual with PerTask when the
@@ -58,7 +58,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 				throw new Exception("Dual none responses cannot be used with per-concept (constant sum) responses.");
 			// Reached with Dual only for per-task or best-worst responses, because a design none
 			// concept competes with a separate dual-none answer.
-			if (_designNasNoneOption && _noneType == CbcChoiceTaskNoneOption.Dual)
+			if (_designHasNoneOption && _noneType == CbcChoiceTaskNoneOption.Dual)
 				throw new Exception("Dual none responses cannot be used with none concepts in the design.");
 			// open the responses only once the options are known to fit, so a throw above leaves no file open
 			_responses = new RespondentFile(strResponseFile, locale);
@@ -132,7 +132,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 							// An extra none row is added only when the design has no none concept
 							// of its own. The row is last, and the copy loop below never fills it
 							// from the design.
-							if (!_designNasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
+							if (!_designHasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
 								++alts; // add 1 for none
 							var task = new CbcChoiceTask { Concepts = MatrixExtensions.AllocateMatrix<double>(alts, version[t].AttributeCount) };
 
@@ -187,7 +187,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 						// + 3 = 15 values.
 						foreach (ConjointTask card in version)
 							iTotalConcepts += card.ConceptCount;
-						if (!_designNasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
+						if (!_designHasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
 							iTotalConcepts += iNumTasks;
 
 						// check that the number of responses equals the total number of concepts
@@ -199,7 +199,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 						{
 							// define a task
 							int alts = version[t].ConceptCount;
-							if (!_designNasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
+							if (!_designHasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
 								++alts; // add 1 for none
 							var task = new CbcChoiceTask { Concepts = MatrixExtensions.AllocateMatrix<double>(alts, version[t].AttributeCount) };
 
@@ -242,7 +242,7 @@ namespace BRASATEC.Files.Readers.Cbc.DualCsv
 						{
 							// define a task
 							int alts = version[t].ConceptCount;
-							if (!_designNasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
+							if (!_designHasNoneOption && _noneType == CbcChoiceTaskNoneOption.PerTask)
 								++alts; // add 1 for none
 							var task = new CbcChoiceTask { Concepts = MatrixExtensions.AllocateMatrix<double>(alts, version[t].AttributeCount) };
 
